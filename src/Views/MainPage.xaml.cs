@@ -1,0 +1,75 @@
+using DalvaRen.Models;
+using DalvaRen.OACommandLibrary;
+
+namespace DalvaRen.Views;
+
+public partial class MainPage : FlyoutPage
+{
+    public MainPage()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// Disabled items do nothing. Closing the flyout first keeps the menu from staying open over
+    /// the result.
+    /// </summary>
+    public async Task NavigateFromMenu(HomeMenuItem item)
+    {
+        if (item.Enabled)
+        {
+            IsPresented = false;
+
+            if (item.ItemType == MenuItemType.BackReserved)
+                await ((NavigationPage)Detail).PopAsync();
+            else
+            {
+                // Every type except Back assumes the current detail page is the BrowserPage; any
+                // other page pushed on top would make this cast throw.
+                BrowserPage page = (BrowserPage)((NavigationPage)Detail).CurrentPage;
+                switch (item.ItemType)
+                {
+                    case MenuItemType.WebViewUrl:
+                        if (item.Url != null)
+                            await page.GoToUrl(item.Url);
+                        break;
+                    case MenuItemType.Logout:
+                        if (item.Url != null)
+                            await page.Logout(item.Url);
+                        break;
+                    case MenuItemType.BrowserUrl:
+                        // External links go only to absolute, well-formed addresses; a relative or
+                        // empty Url is ignored.
+                        if (Uri.IsWellFormedUriString(item.Url, UriKind.Absolute))
+                            await OACommandBrowser.OpenAsync(item.Url);
+                        break;
+                    case MenuItemType.About:
+                        await page.ShowAbout();
+                        break;
+                    case MenuItemType.Zoom:
+                        page.ShowZoom(true);
+                        break;
+                }
+            }
+
+            // On Android, waits a short moment after closing the flyout before returning.
+            if (Microsoft.Maui.Devices.DeviceInfo.Platform == Microsoft.Maui.Devices.DevicePlatform.Android)
+                await Task.Delay(100);
+        }
+    }
+
+    public async Task NavigateToUrl(string url)
+    {
+        // Empty or whitespace addresses are ignored and the flyout stays as it is.
+        if (!string.IsNullOrWhiteSpace(url))
+        {
+            IsPresented = false;
+
+            BrowserPage page = (BrowserPage)((NavigationPage)Detail).CurrentPage;
+            await page.GoToUrl(url);
+
+            if (Microsoft.Maui.Devices.DeviceInfo.Platform == Microsoft.Maui.Devices.DevicePlatform.Android)
+                await Task.Delay(100);
+        }
+    }
+}
