@@ -1,0 +1,11 @@
+namespace DalvaRen.Models;
+
+public enum MenuItemType
+{
+    WebViewUrl,
+    BrowserUrl,
+    Logout,
+    About,
+    Zoom,
+    BackReserved
+}

@@ -1,0 +1,9 @@
+namespace DalvaRen.Views;
+
+public partial class TermsPage : ContentPage
+{
+    public TermsPage()
+    {
+        InitializeComponent();
+    }
+}
