@@ -9,8 +9,6 @@ using Stubs;
 var phone = new Phone().Install();
 phone.Show = what => Console.WriteLine($"  phone: {what}");
 phone.AnswerDialog = args => Console.ReadLine()?.Trim() ?? args.Cancel;
-if (Environment.GetEnvironmentVariable("PHONE_PLATFORM") is string platform && platform.Length > 0)
-	phone.Platform = DevicePlatform.Create(platform);
 
 var window = phone.CreateWindow(MauiProgram.CreateMauiApp());
 var main = (MainPage)window.Page!;

@@ -8,6 +8,13 @@ public partial class MainPage : FlyoutPage
     public MainPage()
     {
         InitializeComponent();
+
+        // A page pushed over the browser swaps the flyout to the Back menu (WinUI only builds one);
+        // the portal menu returns once the browser is current again.
+        var navigation = (NavigationPage)Detail;
+        navigation.Pushed += (s, e) => ((MenuPage)Flyout).BackMenu(true);
+        navigation.Popped += (s, e) => ((MenuPage)Flyout).BackMenu(navigation.CurrentPage != navigation.RootPage);
+        navigation.PoppedToRoot += (s, e) => ((MenuPage)Flyout).BackMenu(false);
     }
 
     /// <summary>
@@ -24,8 +31,9 @@ public partial class MainPage : FlyoutPage
                 await ((NavigationPage)Detail).PopAsync();
             else
             {
-                // Every type except Back assumes the current detail page is the BrowserPage; any
-                // other page pushed on top would make this cast throw.
+                // Every type except Back acts on the BrowserPage, so any page pushed over it is
+                // popped first.
+                await ((NavigationPage)Detail).PopToRootAsync();
                 BrowserPage page = (BrowserPage)((NavigationPage)Detail).CurrentPage;
                 switch (item.ItemType)
                 {
