@@ -12,9 +12,11 @@ public partial class MainPage : FlyoutPage
         // A page pushed over the browser swaps the flyout to the Back menu (WinUI only builds one);
         // the portal menu returns once the browser is current again.
         var navigation = (NavigationPage)Detail;
-        navigation.Pushed += (s, e) => ((MenuPage)Flyout).BackMenu(true);
-        navigation.Popped += (s, e) => ((MenuPage)Flyout).BackMenu(navigation.CurrentPage != navigation.RootPage);
-        navigation.PoppedToRoot += (s, e) => ((MenuPage)Flyout).BackMenu(false);
+        navigation.PropertyChanged += (s, e) =>
+        {
+            if (e.PropertyName == NavigationPage.CurrentPageProperty.PropertyName)
+                ((MenuPage)Flyout).BackMenu(navigation.CurrentPage != navigation.RootPage);
+        };
     }
 
     /// <summary>
