@@ -80,7 +80,11 @@ public class Phone : IPreferences, IConnectivity, IDeviceInfo, IAppInfo, IBrowse
 	static string Key(string key, string? sharedName) => $"{sharedName}/{key}";
 	public bool ContainsKey(string key, string? sharedName = null) => preferences.ContainsKey(Key(key, sharedName));
 	public void Remove(string key, string? sharedName = null) => preferences.Remove(Key(key, sharedName));
-	public void Clear(string? sharedName = null) => preferences.Clear();
+	public void Clear(string? sharedName = null)
+	{
+		foreach (string key in preferences.Keys.Where(k => k.StartsWith($"{sharedName}/")).ToList())
+			preferences.Remove(key);
+	}
 	public void Set<T>(string key, T value, string? sharedName = null) => preferences[Key(key, sharedName)] = value;
 	public T Get<T>(string key, T defaultValue, string? sharedName = null) =>
 		preferences.TryGetValue(Key(key, sharedName), out var value) && value is T t ? t : defaultValue;
