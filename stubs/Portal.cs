@@ -60,17 +60,15 @@ public class Portal
 	/// <summary>The session's menu: records "type;enabled;text;url" joined by "!EOR!".</summary>
 	public string Menu()
 	{
-		var records = new List<string> { "WebViewUrl;1;Log In;/Account/Login" };
-		if (User != null)
-		{
-			records = new List<string>
+		var records = User == null
+			? new List<string> { "WebViewUrl;1;Log In;/Account/Login" }
+			: new List<string>
 			{
 				"WebViewUrl;1;Home;/Home",
 				"WebViewUrl;1;Calendar;/CalView/Month",
 				"BrowserUrl;1;Help;https://help.portal.example/",
 				$"WebViewUrl;{(User.Admin ? 1 : 0)};Admin;/Admin"
 			};
-		}
 		records.Add("Zoom;1;Zoom;");
 		records.Add("About;1;About;");
 		if (User != null)
