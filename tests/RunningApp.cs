@@ -52,6 +52,7 @@ class RunningApp
 		list.SelectedItem = null;
 		list.SelectedItem = ((System.Collections.IEnumerable)list.ItemsSource).Cast<object>()
 			.Single(item => (string?)item.GetType().GetProperty("MenuText")!.GetValue(item) == text);
+		// The flyout menu clears its selection once its handler, with its short delay, is done.
 		WaitUntil(() => list.SelectedItem == null || list.SelectedItem is not HomeMenuItem);
 	}
 
