@@ -70,7 +70,7 @@ public class WebEngine
 			return;
 
 		// Only the portal serves pages here; any other address loads as a blank page.
-		var (final, script) = url.StartsWith(Portal.Address, StringComparison.OrdinalIgnoreCase) ? portal.Get(url) : (url, "");
+		var (final, script) = Uri.TryCreate(url, UriKind.Absolute, out Uri? uri) && uri.GetLeftPart(UriPartial.Authority) == Portal.Address ? portal.Get(url) : (url, "");
 		page = new Engine();
 		page.SetValue("portal", portal);
 		page.Execute(script);

@@ -103,6 +103,12 @@ public class JobTests
 
 		app.Engine.FollowLink("https://example.org/page");
 		Assert.Contains("browser: https://example.org/page", app.Phone.Events);
+		// A host that only begins with the portal's or the command host's name is another site.
+		app.Engine.FollowLink(Portal + ".other.example/Home");
+		Assert.Contains("browser: " + Portal + ".other.example/Home", app.Phone.Events);
+		app.Engine.FollowLink("https://appcmd.portal.example.other.example/?cmd=copytoclipboard&text=AppID2()");
+		Assert.DoesNotContain(app.Phone.Events, e => e.StartsWith("clipboard"));
+		Assert.Equal(Portal + "/Reports", app.Phone.Get("CurrentUrl", ""));
 
 		app.Engine.FollowLink(Portal + "/not a url");
 		Assert.Contains("dialog: Invalid Url: " + Portal + "/not a url [OK]", app.Phone.Events);

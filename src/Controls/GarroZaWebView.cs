@@ -18,9 +18,9 @@ public class GarroZaWebView : WebView
     {
         try
         {
-            // The loading prompt is shown before the reload starts. If the script throws, Reload
-            // is skipped.
-            await EvaluateJavaScriptAsync(_jsShowModalMethod);
+            // The loading prompt is shown before the reload starts; the reload goes ahead even if
+            // the prompt's script fails.
+            await ShowModalMessage();
             Reload();
         }
         catch (Exception) { }

@@ -34,7 +34,7 @@ public partial class BrowserPage : ContentPage
 		string home = Preferences.Get("CurrentUrl", "");
 		// The comparison is case-sensitive here, unlike the navigation checks, so a saved URL
 		// differing only in case falls back to the home page.
-		if(!home.StartsWith(baseurl)) { home = baseurl; }
+		if(!IsUnder(home, baseurl, false)) { home = baseurl; }
 
 		_doInitZoom = true;
 		_zoom = zoomDefault;
@@ -45,6 +45,16 @@ public partial class BrowserPage : ContentPage
 		UrlWebViewSource src = new();
 		src.Url = home;
 		Oaweb.Source = src;
+	}
+
+	/// <summary>
+	/// Whether url is on the site that root names: the host must end where root ends, so
+	/// "https://appx.portal.example.other.example/" is another site.
+	/// </summary>
+	private static bool IsUnder(string url, string root, bool ignoreCase = true)
+	{
+		return url.StartsWith(root, ignoreCase, System.Globalization.CultureInfo.CurrentCulture)
+			&& (url.Length == root.Length || "/?#".Contains(url[root.Length]));
 	}
 
 	/// <summary>
@@ -60,10 +70,10 @@ public partial class BrowserPage : ContentPage
 	private async void Oaweb_Navigating(object sender, WebNavigatingEventArgs e)
 	{
 		bool isurl = Uri.IsWellFormedUriString(e.Url, UriKind.Absolute);
-		if ((isurl || e.Url.StartsWith("glip://")) && !e.Url.StartsWith(baseurl, true, System.Globalization.CultureInfo.CurrentCulture))
+		if ((isurl || e.Url.StartsWith("glip://")) && !IsUnder(e.Url, baseurl))
 		{
 			e.Cancel = true;
-			if (!e.Url.StartsWith(basecmdurl, true, System.Globalization.CultureInfo.CurrentCulture))
+			if (!IsUnder(e.Url, basecmdurl))
 			{
 				//open url in default device browser
 				await OACommandBrowser.OpenAsync(e.Url);
@@ -157,7 +167,7 @@ public partial class BrowserPage : ContentPage
 	{
 		// Non-portal absolute URLs were cancelled in Navigating, so state is refreshed only for
 		// portal pages with a connection.
-		if (!Uri.IsWellFormedUriString(e.Url, UriKind.Absolute) || e.Url.StartsWith(baseurl, true, System.Globalization.CultureInfo.CurrentCulture))
+		if (!Uri.IsWellFormedUriString(e.Url, UriKind.Absolute) || IsUnder(e.Url, baseurl))
 		{
 			if (Connectivity.NetworkAccess == NetworkAccess.Internet && Uri.IsWellFormedUriString(e.Url, UriKind.Absolute))
 			{
