@@ -148,7 +148,7 @@ public class GarroZaWebView : WebView
 
             return (unescapeText) ? JavascriptUnescape(r) : r;
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             return "";
         }
@@ -166,7 +166,7 @@ public class GarroZaWebView : WebView
             // false.
             return "1".Equals(r);
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             return false;
         }
