@@ -102,28 +102,28 @@ public partial class BrowserPage : ContentPage
 									// A listed parameter is evaluated as script in the page and
 									// its result is used; a blank value becomes null, and an
 									// unlisted one is passed through as returned by ParamValue.
-									string? sms_msg = hasmsg ? (string.IsNullOrWhiteSpace(msg) ? null : await Oaweb.EvalJSAsyncString($"{msg}", true)) : msg;
+									string? sms_msg = hasmsg ? (string.IsNullOrWhiteSpace(msg) ? null : await Oaweb.EvalJSAsyncString(msg, true)) : msg;
 
 									(string tel, bool hastel) = cmd.ParamValue("tel");
-									string? sms_tel = hastel ? (string.IsNullOrWhiteSpace(tel) ? null : await Oaweb.EvalJSAsyncString($"{tel}", true)) : tel;
+									string? sms_tel = hastel ? (string.IsNullOrWhiteSpace(tel) ? null : await Oaweb.EvalJSAsyncString(tel, true)) : tel;
 
 									await OACommandSms.SendSms(sms_msg, sms_tel);
 									break;
 								case "email":
 									(string address, bool hasaddress) = cmd.ParamValue("address");
-									string? email_address = hasaddress ? (string.IsNullOrWhiteSpace(address) ? null : await Oaweb.EvalJSAsyncString($"{address}", true)) : address;
+									string? email_address = hasaddress ? (string.IsNullOrWhiteSpace(address) ? null : await Oaweb.EvalJSAsyncString(address, true)) : address;
 
 									(string subject, bool hassubject) = cmd.ParamValue("subject");
-									string? email_subject = hassubject ? (string.IsNullOrWhiteSpace(subject) ? null : await Oaweb.EvalJSAsyncString($"{subject}", true)) : subject;
+									string? email_subject = hassubject ? (string.IsNullOrWhiteSpace(subject) ? null : await Oaweb.EvalJSAsyncString(subject, true)) : subject;
 
 									(string body, bool hasbody) = cmd.ParamValue("body");
-									string? email_body = hasbody ? (string.IsNullOrWhiteSpace(body) ? null : await Oaweb.EvalJSAsyncString($"{body}", true)) : body;
+									string? email_body = hasbody ? (string.IsNullOrWhiteSpace(body) ? null : await Oaweb.EvalJSAsyncString(body, true)) : body;
 
 									await OACommandEmail.SendEmail(email_subject, email_body, email_address);
 									break;
 								case "copytoclipboard":
 									(string text, bool hastext) = cmd.ParamValue("text");
-									string? clip_text = hastext ? (string.IsNullOrWhiteSpace(text) ? null : await Oaweb.EvalJSAsyncString($"{text}", true)) : text;
+									string? clip_text = hastext ? (string.IsNullOrWhiteSpace(text) ? null : await Oaweb.EvalJSAsyncString(text, true)) : text;
 
 									await OACommandClipboard.CopyToClipboard(clip_text);
 									break;
